@@ -919,7 +919,7 @@ namespace ElleLix.HistClient.UI
                       // the span is kept and the range is moved to end at the current time.
                       if (m_UTCT == true)
                       {
-                          m_validEndTime = this.TimeZone.FromUtc(System.DateTime.UtcNow.Add(m_timeOffset));
+                          m_validEndTime = this.TimeZone.FromUtc(CalcTimeUtcNow());
                           this.m_validStartTime = this.m_validEndTime - this.m_validTimeOffset;               
                       }
                       
@@ -2847,9 +2847,9 @@ namespace ElleLix.HistClient.UI
         {
             System.DateTime datetimeNow = this.TimeZone.FromUtc(CalcTimeUtcNow());
             System.TimeSpan hoursTimeSpan = datetimeNow.TimeOfDay;
-            // Minutes, seconds and milliseconds are stripped; now at 14:37:12.500 gives 14:00, so
+            // Everything below the hour is stripped; now at 14:37:12.500 gives 14:00, so
             // the range is 13:00 to 14:00.
-            System.TimeSpan timeToStripOff = new TimeSpan(0, 0, hoursTimeSpan.Minutes, hoursTimeSpan.Seconds, hoursTimeSpan.Milliseconds);
+            System.TimeSpan timeToStripOff = System.TimeSpan.FromTicks(hoursTimeSpan.Ticks % System.TimeSpan.TicksPerHour);
             System.DateTime datetimePresentHour = datetimeNow.Subtract(timeToStripOff);
             System.DateTime startTime = datetimePresentHour.Subtract(new TimeSpan(1, 0, 0));
             System.DateTime endTime = datetimePresentHour;
@@ -2883,7 +2883,7 @@ namespace ElleLix.HistClient.UI
         {
             System.DateTime datetimeNow = this.TimeZone.FromUtc(CalcTimeUtcNow());
             System.TimeSpan hoursTimeSpan = datetimeNow.TimeOfDay;
-            System.TimeSpan timeToStripOff = new TimeSpan(0, 0, hoursTimeSpan.Minutes, hoursTimeSpan.Seconds, hoursTimeSpan.Milliseconds);
+            System.TimeSpan timeToStripOff = System.TimeSpan.FromTicks(hoursTimeSpan.Ticks % System.TimeSpan.TicksPerHour);
             // Same stripping; now at 14:37:12.500 gives 14:00 to 14:37:12.500.
             System.DateTime datetimeCurrentHour = datetimeNow.Subtract(timeToStripOff);
             dateTimeEnd.ValueChanged -= new System.EventHandler(this.dateTimeEnd_ValueChanged);
