@@ -47,16 +47,11 @@ namespace ElleLix.HistClient.UI.Tests
             return (T)typeof(aaTimeRangePicker).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Picker);
         }
 
-        /// <summary>Calls a protected On... method of a control, as Windows Forms does for user input.</summary>
-        public static void Raise(Control control, string method, EventArgs args)
+        /// <summary>Calls a protected key method of a control, as Windows Forms does for a key press.</summary>
+        public static void Raise(Control control, string method, KeyEventArgs args)
         {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { args.GetType() }, null)
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(KeyEventArgs) }, null)
                 .Invoke(control, new object[] { args });
-        }
-
-        public static void Raise(Control control, string method)
-        {
-            Raise(control, method, EventArgs.Empty);
         }
 
         public void Dispose()
