@@ -235,7 +235,7 @@ namespace ElleLix.HistClient.UI
                  dateTimeStart.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(this.dateTimeStart_KeyPress);
                  dateTimeStart.Enter -= new System.EventHandler(this.dateTimeStart_Enter);
                  dateTimeStart.KeyDown -= new System.Windows.Forms.KeyEventHandler(this.dateTimeStart_KeyDown);
-                 dateTimeEnd.Dispose();
+                 dateTimeStart.Dispose();
 
                  txtEndOffset.KeyDown -= new System.Windows.Forms.KeyEventHandler(this.txtEndOffset_KeyDown);
                  txtEndOffset.Leave -= new System.EventHandler(this.txtEndOffset_Leave);
