@@ -733,10 +733,7 @@ namespace ElleLix.HistClient.UI
             set
             {
                 m_DurationMS = value;
-                // One millisecond is 10000 ticks; 300000 ms gives 3,000,000,000 ticks, which is 5
-                // minutes.
-                long ticks = m_DurationMS * 10000; 
-                TimeSpan duration = new TimeSpan(ticks);
+                TimeSpan duration = new TimeSpan(m_DurationMS * System.TimeSpan.TicksPerMillisecond);
 
                 System.DateTime TempEndTime = this.dateTimeEnd.Value;
                 // The end time is kept and the start is moved back by the new span.
@@ -972,7 +969,7 @@ namespace ElleLix.HistClient.UI
                 }
                 else
 
-                if (((int)duration >= 17) && ((int)duration <= 32))     // This is a predefined relative duration value
+                if ((duration >= aaTimeRangeEnumeration.LastMinute) && (duration <= aaTimeRangeEnumeration.Last3Months))     // This is a predefined relative duration value
                 {
                     dateTimeEnd.ValueChanged -= new System.EventHandler(this.dateTimeEnd_ValueChanged);
                     dateTimeStart.ValueChanged -= new System.EventHandler(this.dateTimeStart_ValueChanged);
@@ -1074,7 +1071,7 @@ namespace ElleLix.HistClient.UI
                 }
                 else
 
-                if (((int)duration >= 1) && ((int)duration <= 16))     // This is a predefined duration counted back from the current time
+                if ((duration >= aaTimeRangeEnumeration.OneMinute) && (duration <= aaTimeRangeEnumeration.ThreeMonths))     // This is a predefined duration counted back from the current time
                 {
                     dateTimeEnd.ValueChanged -= new System.EventHandler(this.dateTimeEnd_ValueChanged);
                     dateTimeStart.ValueChanged -= new System.EventHandler(this.dateTimeStart_ValueChanged);
@@ -1139,7 +1136,7 @@ namespace ElleLix.HistClient.UI
                 }
                 else
 
-                if ((33 <= (int)duration) && (36 >= (int)duration)) // This is one of the newly added predefined ranges
+                if ((aaTimeRangeEnumeration.Yesterday <= duration) && (aaTimeRangeEnumeration.CurrentHour >= duration)) // This is one of the newly added predefined ranges
                 {
                     if (IsRelativeDateMode == false)
                     {
@@ -1336,7 +1333,7 @@ namespace ElleLix.HistClient.UI
                 // Check if valid enumeration.
                if(System.Enum.IsDefined(typeof(aaTimeRangeEnumeration),duration))
                {
-                   return  SetStartAndEndTimesUTC(startTimeUtc, endTimeUtc, (aaTimeRangeEnumeration)System.Enum.ToObject(typeof(aaTimeRangeEnumeration), duration));
+                   return  SetStartAndEndTimesUTC(startTimeUtc, endTimeUtc, (aaTimeRangeEnumeration)duration);
                }
                else
                {
@@ -2040,11 +2037,11 @@ namespace ElleLix.HistClient.UI
 
                             // The derived field becomes the one the user did not touch last, as in
                             // the ordinary recalculation.
-                            if ((int)m_LastModifiedControl == (int)aaTimeRangePickerControlsEnumeration.EndTimeControl)
+                            if (m_LastModifiedControl == aaTimeRangePickerControlsEnumeration.EndTimeControl)
                             {
                                 m_LastCalculatedControl = aaTimeRangePickerControlsEnumeration.StartTimeControl;
                             }
-                            else if ((int)m_LastModifiedControl == (int)aaTimeRangePickerControlsEnumeration.StartTimeControl)
+                            else if (m_LastModifiedControl == aaTimeRangePickerControlsEnumeration.StartTimeControl)
                             {
                                 m_LastCalculatedControl = aaTimeRangePickerControlsEnumeration.EndTimeControl;
                             }
@@ -2105,7 +2102,7 @@ namespace ElleLix.HistClient.UI
 
            // Before any recalculation the start is highlighted as the field that will change when
            // the offset is edited.
-           if ((int)m_LastCalculatedControl == (int)aaTimeRangePickerControlsEnumeration.None)
+           if (m_LastCalculatedControl == aaTimeRangePickerControlsEnumeration.None)
            {
                if(DateMode == aaDateModeEnumeration.Absolute)
                {
@@ -2996,7 +2993,7 @@ namespace ElleLix.HistClient.UI
                   // given field, so the offset is derived.
                   case aaTimeRangePickerControlsEnumeration.EndTimeControl:
                   case aaTimeRangePickerControlsEnumeration.txtEndOffset:
-                     if ((int)this.m_LastCalculatedControl == (int)aaTimeRangePickerControlsEnumeration.None)
+                     if (this.m_LastCalculatedControl == aaTimeRangePickerControlsEnumeration.None)
                      {
                         m_LastModifiedControl = aaTimeRangePickerControlsEnumeration.StartTimeControl;
                      }
@@ -3471,11 +3468,11 @@ namespace ElleLix.HistClient.UI
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
             // this allows the control to run safely in Internet Explorer
-            pdwSupportedOptions = (int)ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_CALLER |
-                                  (int)ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_DATA;
+            pdwSupportedOptions = ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_CALLER |
+                                  ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_DATA;
 
-            pdwEnabledOptions = (int)ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_CALLER |
-                                (int)ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_DATA;
+            pdwEnabledOptions = ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_CALLER |
+                                ObjectSafety.INTERFACE_SAFETY_FOR_UNTRUSTED_DATA;
 
             return 0;
         }
@@ -3495,7 +3492,7 @@ namespace ElleLix.HistClient.UI
             
             // The highlighted panel shows which field will be recalculated when this one is
             // committed.
-            if ((int)m_LastCalculatedControl == (int)aaTimeRangePickerControlsEnumeration.None)
+            if (m_LastCalculatedControl == aaTimeRangePickerControlsEnumeration.None)
             {
                 HighlightLastModifiedControl(aaTimeRangePickerControlsEnumeration.EndTimeControl);
             }
@@ -3520,7 +3517,7 @@ namespace ElleLix.HistClient.UI
         {
             m_bFocusInEndTime = true;
 
-            if ((int)m_LastCalculatedControl == (int)aaTimeRangePickerControlsEnumeration.None)
+            if (m_LastCalculatedControl == aaTimeRangePickerControlsEnumeration.None)
             {
                 HighlightLastModifiedControl(aaTimeRangePickerControlsEnumeration.TimeOffsetControl);
             }
@@ -3547,7 +3544,7 @@ namespace ElleLix.HistClient.UI
             // The text on entry is remembered so Leave re-parses only when it changed.
             m_StartOffsetText = txtStartOffset.Text;
 
-            if ((int)m_LastCalculatedControl == (int)aaTimeRangePickerControlsEnumeration.None)
+            if (m_LastCalculatedControl == aaTimeRangePickerControlsEnumeration.None)
             {
                 HighlightLastModifiedControl(aaTimeRangePickerControlsEnumeration.txtEndOffset);
             }
@@ -3573,7 +3570,7 @@ namespace ElleLix.HistClient.UI
             m_bFocusInEndTime = true;
             m_EndOffsetText = txtEndOffset.Text;
 
-            if ((int)m_LastCalculatedControl == (int)aaTimeRangePickerControlsEnumeration.None)
+            if (m_LastCalculatedControl == aaTimeRangePickerControlsEnumeration.None)
             {
                 HighlightLastModifiedControl(aaTimeRangePickerControlsEnumeration.txtStartOffset);
             }
