@@ -103,7 +103,7 @@ namespace ElleLix.HistClient.UI
 
         bool m_bSelectedOneMonthInTimeOffset;
         bool m_bSelectedThreeMonthsInTimeOffset;
-        bool m_UTCT = false;
+        bool m_bSettingCustomDurationUTC = false;
 
         // Holds a reference to the control that was highlighted, when enter is pressed in a control.
         aaTimeRangePickerControlsEnumeration m_HighlightedControl;
@@ -606,9 +606,8 @@ namespace ElleLix.HistClient.UI
                 this.Invalidate(true);
 
 
-                bool newTimeZoneIsLocal = m_timeZone.IsLocalTimeZone;
                 // The time-zone icon appears only when the chosen zone is not the local one.
-                pbTimeZone.Enabled = pbTimeZone.Visible = !newTimeZoneIsLocal;
+                pbTimeZone.Enabled = pbTimeZone.Visible = !m_timeZone.IsLocalTimeZone;
                 toolTip.SetToolTip(pbTimeZone, m_timeZone.DisplayName);
                 // The panel tooltip shows the zone name only while the icon is shown; otherwise it
                 // is cleared.
@@ -912,9 +911,10 @@ namespace ElleLix.HistClient.UI
                       m_validStartTime = startTime;
                       m_validTimeOffset = m_validEndTime - m_validStartTime;
 
-                      // m_UTCT is true only inside SetStartAndEndTimeUTCForCustomDuration; there
-                      // the span is kept and the range is moved to end at the current time.
-                      if (m_UTCT == true)
+                      // m_bSettingCustomDurationUTC is true only inside
+                      // SetStartAndEndTimeUTCForCustomDuration; there the span is kept and the
+                      // range is moved to end at the current time.
+                      if (m_bSettingCustomDurationUTC == true)
                       {
                           m_validEndTime = this.TimeZone.FromUtc(CalcTimeUtcNow());
                           this.m_validStartTime = this.m_validEndTime - this.m_validTimeOffset;               
@@ -956,7 +956,7 @@ namespace ElleLix.HistClient.UI
                       // Reset the UpdateToCurrentTime button only when Datemode is Absolute 
                       // in webparts UI we don't need to reset UpdateToCurrentTime button
                       // when update to current time is set
-                      if (m_UTCT == false)
+                      if (m_bSettingCustomDurationUTC == false)
                       {
                           this.FireResetUpdateToCurrentTimeButtonState();
                       } 
@@ -1380,9 +1380,9 @@ namespace ElleLix.HistClient.UI
         {
             // The flag is cleared right after the call; if that call throws, it stays set for
             // later calls.
-            m_UTCT = true;
+            m_bSettingCustomDurationUTC = true;
             bool flag = SetStartAndEndTimes(TimeZone.FromUtc(startTimeUTC), TimeZone.FromUtc(endTimeUTC), duration);
-            m_UTCT = false;
+            m_bSettingCustomDurationUTC = false;
             return flag;
         }
 
@@ -1659,7 +1659,7 @@ namespace ElleLix.HistClient.UI
 
         private void EndOffset_TextChanged(object sender, System.EventArgs e)
         {
-            HanldeEndOffsetChangeInRelativeMode();
+            HandleEndOffsetChangeInRelativeMode();
         }
 
         /// <summary>
@@ -1884,7 +1884,7 @@ namespace ElleLix.HistClient.UI
             // Only text that differs from the value captured on Enter is parsed again.
             if (m_EndOffsetText != txtEndOffset.Text)
             {
-                HanldeEndOffsetChangeInRelativeMode();
+                HandleEndOffsetChangeInRelativeMode();
             }
 
             m_bFocusInEndTime = false;
@@ -2189,7 +2189,7 @@ namespace ElleLix.HistClient.UI
                 m_bEndOffsetControlError = false;
                 m_bStartOffsetControlError = false;
 
-                System.DateTime oldTempStartTime, oldTempEndTime, newTempStartTime, newTempEndTime;
+                System.DateTime oldTempStartTime, oldTempEndTime;
 
                 // The change is applied only when focus is in the modified box, so text changed
                 // elsewhere is not reinterpreted.
@@ -2199,10 +2199,8 @@ namespace ElleLix.HistClient.UI
                     oldTempStartTime = m_validStartTime;
                     oldTempEndTime = m_validEndTime;
                     HandleStartOffsetChangeInRelativeMode();
-                    newTempStartTime = m_validStartTime;
-                    newTempEndTime = m_validEndTime;
 
-                    if (oldTempStartTime != newTempStartTime || oldTempEndTime != newTempEndTime)
+                    if (oldTempStartTime != m_validStartTime || oldTempEndTime != m_validEndTime)
                     {
                         m_fireEvent = true;
                     }
@@ -2211,11 +2209,9 @@ namespace ElleLix.HistClient.UI
                 {
                     oldTempStartTime = m_validStartTime;
                     oldTempEndTime = m_validEndTime;
-                    HanldeEndOffsetChangeInRelativeMode();
-                    newTempStartTime = m_validStartTime;
-                    newTempEndTime = m_validEndTime;
+                    HandleEndOffsetChangeInRelativeMode();
 
-                    if (oldTempStartTime != newTempStartTime || oldTempEndTime != newTempEndTime)
+                    if (oldTempStartTime != m_validStartTime || oldTempEndTime != m_validEndTime)
                     {
                         m_fireEvent = true;
                     }
@@ -2700,7 +2696,7 @@ namespace ElleLix.HistClient.UI
         /// Handle the end offset change in relative mode for the text boxes.
         /// This can get done by pressing the enter key or tabbing out
         /// </summary>
-        private void HanldeEndOffsetChangeInRelativeMode()
+        private void HandleEndOffsetChangeInRelativeMode()
         {
             System.TimeSpan startOffset, endOffset;
             bool reversed;
@@ -3256,11 +3252,9 @@ namespace ElleLix.HistClient.UI
         /// <summary>
         /// In this function, highlight the last modified control of the Timerange picker
         /// </summary>
-        private void HighlightLastModifiedControl(aaTimeRangePickerControlsEnumeration m_LastModifiedControl)
+        private void HighlightLastModifiedControl(aaTimeRangePickerControlsEnumeration controlToHighlight)
         {
-           // The parameter has the same name as the field, so only m_HighlightedControl is changed
-           // here.
-           switch (m_LastModifiedControl)
+           switch (controlToHighlight)
            {
               case aaTimeRangePickerControlsEnumeration.StartTimeControl :
               case aaTimeRangePickerControlsEnumeration.txtStartOffset:
