@@ -6,7 +6,7 @@ using Xunit;
 namespace ElleLix.HistClient.UI.Tests
 {
     /// <summary>
-    /// The jobs a host program does by code: reading and setting the range.
+    /// What a host program does by code: reading and setting the range.
     /// </summary>
     public class ApiTests
     {
